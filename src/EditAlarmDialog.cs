@@ -84,7 +84,7 @@ namespace SmallAlarmClock
             btnOk = new Button { Text = "确定" }; btnOk.Click += (s, e) => { Save(); DialogResult = DialogResult.OK; Close(); };
             btnCancel = new Button { Text = "取消" }; btnCancel.Click += (s, e) => { Close(); };
             btnPanel.Controls.Add(btnCancel); btnPanel.Controls.Add(btnOk);
-            table.Controls.Add(btnPanel, 1, row);
+            table.Controls.Add(btnPanel, 0, row);
             table.SetColumnSpan(btnPanel, 3);
             Controls.Add(table);
             UiTheme.Apply(this);
