@@ -22,7 +22,11 @@ namespace SmallAlarmClock
 
     public static class Updater
     {
-        public const string BaseUrl = "https://downloads.example/MySmallClock/";
+        // 更新地址可由环境变量 MYSMALLCLOCK_UPDATE_URL 指定（以 / 结尾）
+        public static string BaseUrl
+        {
+            get { return Environment.GetEnvironmentVariable("MYSMALLCLOCK_UPDATE_URL") ?? "https://downloads.example/MySmallClock/"; }
+        }
         public const string VersionFile = "version.json";
 
         // 比较版本号，latest > current 返回 true
