@@ -80,15 +80,17 @@ namespace SmallAlarmClock
             LoadConfig();
             ApplyAppearance();
             SetEyeProtectSettings(eyeProtectEnabled, eyeProtectInterval, eyeProtectRingtone, eyeProtectPlayTimes);
-            eyeTimer.Tick += (s, e) => Notify("已连续用眼 " + eyeProtectInterval + " 分钟，请起身休息，远眺放松一下眼睛。", "护眼提醒", () =>
+            // 提醒在计时器事件之外弹出，提醒期间时钟照常走动
+            eyeTimer.Tick += (s, e) => BeginInvoke((Action)(() => Notify("已连续用眼 " + eyeProtectInterval + " 分钟，请起身休息，远眺放松一下眼睛。", "护眼提醒", () =>
             {
                 if (!string.IsNullOrEmpty(eyeProtectRingtone)) player.Play(eyeProtectRingtone, eyeProtectPlayTimes, 0);
-            });
+            })));
             clockTimer.Tick += (s, e) =>
             {
                 UpdateTime();
-                foreach (var a in DueAlarms(DateTime.Now))
-                    Notify(string.Format("闹钟时间到：{0:00}:{1:00}", a.Hour, a.Minute), "闹钟", () => StartRing(a));
+                var due = DueAlarms(DateTime.Now);
+                if (due.Count > 0) BeginInvoke((Action)(() => due.ForEach(a =>
+                    Notify(string.Format("闹钟时间到：{0:00}:{1:00}", a.Hour, a.Minute), "闹钟", () => StartRing(a)))));
             };
             clockTimer.Start();
         }
