@@ -23,11 +23,10 @@ namespace SmallAlarmClock
         {
             Stop();
             var sp = new SoundPlayer(new MemoryStream(LoadWave(path)));
-            sp.Load();
             player = sp;
             thread = new Thread(() =>
             {
-                using (new System.Threading.Timer(_ => { if (player == sp) Stop(); }, null, seconds > 0 ? seconds * 1000 : Timeout.Infinite, Timeout.Infinite))
+                using (new Timer(_ => { if (player == sp) Stop(); }, null, seconds > 0 ? seconds * 1000 : Timeout.Infinite, Timeout.Infinite))
                     for (int i = 0; i < times && player == sp; i++) sp.PlaySync();
             }) { IsBackground = true };
             thread.Start();
