@@ -113,7 +113,7 @@ namespace SmallAlarmClock
             lblDate.Font = new Font("Microsoft YaHei", Math.Max(9, fontSize / 4));
             lblTime.ForeColor = lblDate.ForeColor = timeColor;
             lblDate.Visible = showDate;
-            // 透明背景：背景色设为透明色键；否则背景色按 bgAlpha 的不透明度显示
+            // 透明背景：背景色设为透明色键，只显示文字；否则整个窗口按 bgAlpha 的不透明度显示
             BackColor = transparentBg ? NoBackKey : bgColor;
             TransparencyKey = transparentBg ? NoBackKey : Color.Empty;
             Opacity = transparentBg ? 1.0 : bgAlpha / 255.0;
