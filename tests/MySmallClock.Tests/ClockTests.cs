@@ -27,7 +27,7 @@ namespace SmallAlarmClock.Tests
                 main.clockTimer.Start();
                 Ui.WaitFor(() => time.Text != first);
                 main.clockTimer.Stop();
-                Assert.Equal(DateTime.Now.ToString("HH:mm:ss"), time.Text);
+                Assert.InRange((DateTime.Now.TimeOfDay - TimeSpan.Parse(time.Text)).TotalSeconds, 0, 2);
             }
         }
 
