@@ -106,9 +106,10 @@ namespace SmallAlarmClock
             lblStatus.Text = "正在下载更新…";
             string zip = Path.Combine(Path.GetTempPath(), "MySmallClock_update.zip");
             Updater.DownloadFile(latestUrl, zip,
-                p => { this.Invoke((Action)(() => progress.Value = p)); },
+                p => { if (!IsDisposed) this.Invoke((Action)(() => progress.Value = p)); },
                 err =>
                 {
+                    if (IsDisposed) return;
                     this.Invoke((Action)(() =>
                     {
                         if (err != null)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
@@ -6,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
@@ -68,6 +70,54 @@ namespace SmallAlarmClock.Tests
             Assert.Contains("xcopy /y /e /i \"" + dirs[0] + "\\*\"", bat);
         }
 
+        [Fact]
+        public void ClosingTheWindowDuringTheDownloadAbandonsTheUpdate()
+        {
+            var files = new Dictionary<string, byte[]> { { "version.json", Encoding.UTF8.GetBytes("{\"version\": \"1.1.0\"}") },
+                { "MySmallClock.zip", Zip("readme.txt", "新版本") } };
+            var before = UpdateDirs();
+            var loop = new PostedCalls();
+            using (var server = new StubServer(files))
+                CheckWith(server, form =>
+                {
+                    var ui = SynchronizationContext.Current;
+                    SynchronizationContext.SetSynchronizationContext(loop);
+                    Ui.Click(form, "立即更新");
+                    SynchronizationContext.SetSynchronizationContext(ui);
+                    form.Close();
+                    Ui.WaitFor(loop.RunPosted);
+                });
+            Assert.True(loop.Completed);
+            Assert.Empty(UpdateDirs().Except(before));
+        }
+
+        // Runs the download's callbacks on the test's thread, so that what they throw reaches the
+        // test as it reaches the message loop on Windows (Mono's own loop drops it).
+        private sealed class PostedCalls : SynchronizationContext
+        {
+            private readonly ConcurrentQueue<Action> posted = new ConcurrentQueue<Action>();
+            public bool Completed;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                posted.Enqueue(() => d(state));
+            }
+
+            public override void OperationCompleted()
+            {
+                Completed = true;
+            }
+
+            // Runs what has been posted and says whether the download had ended before that.
+            public bool RunPosted()
+            {
+                bool ended = Completed;
+                Action call;
+                while (posted.TryDequeue(out call)) call();
+                return ended;
+            }
+        }
+
         private static string[] UpdateDirs()
         {
             return Directory.GetDirectories(Path.GetTempPath(), "MySmallClockUpdate_*");
@@ -85,7 +135,7 @@ namespace SmallAlarmClock.Tests
                 var button = Ui.Find<Button>(form, b => true);
                 Ui.WaitFor(() => button.Enabled);
                 step(form);
-                Ui.WaitFor(() => button.Enabled);
+                Ui.WaitFor(() => button.Enabled || form.IsDisposed);
                 return status.Text;
             }
         }
