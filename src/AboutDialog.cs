@@ -159,7 +159,7 @@ namespace SmallAlarmClock
                 g.FillEllipse(Brushes.Black, 59, 33, 5, 5);
                 // An arc from 0 to 180 degrees is the lower half of a 20×12 ellipse, which draws a
                 // smile below the eyes.
-                g.DrawArc(new Pen(Brushes.Black, 2), 38, 45, 20, 12, 0, 180);
+                using (var pen = new Pen(Brushes.Black, 2)) g.DrawArc(pen, 38, 45, 20, 12, 0, 180);
             }
             return bmp;
         }

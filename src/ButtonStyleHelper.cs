@@ -18,6 +18,7 @@ namespace SmallAlarmClock
         public static Color Muted = Color.FromArgb(128, 132, 144);
         public static Font DefaultFont = new Font("Microsoft YaHei", 9.5f);
         public static Font TitleFont = new Font("Microsoft YaHei", 11f, FontStyle.Bold);
+        public static Font ButtonFont = new Font("Microsoft YaHei", 9.5f, FontStyle.Bold);
 
         public static void Apply(Control root)
         {
@@ -92,7 +93,7 @@ namespace SmallAlarmClock
                            btn.Text.Contains("应用") || btn.Text.Contains("立即") || btn.Text.Contains("退出");
             btn.FlatStyle = FlatStyle.Flat;
             btn.FlatAppearance.BorderSize = 0;
-            btn.Font = new Font("Microsoft YaHei", 9.5f, FontStyle.Bold);
+            btn.Font = ButtonFont;
             btn.Cursor = Cursors.Hand;
             btn.AutoSize = true;
             btn.AutoSizeMode = AutoSizeMode.GrowAndShrink;

@@ -101,7 +101,7 @@ namespace SmallAlarmClock
         }
         private static string Unescape(string s)
         {
-            return s.Replace("\\\"", "\"").Replace("\\\\", "\\").Replace("\\n", "\n").Replace("\\r", "").Replace("\\t", "\t");
+            return Regex.Replace(s, "\\\\([\"\\\\nrt])", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "r" ? "" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
         }
 
         public static void DownloadFile(string url, string dest, Action<int> progress, Action<Exception> done)
