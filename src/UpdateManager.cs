@@ -101,7 +101,11 @@ namespace SmallAlarmClock
         }
         private static string Unescape(string s)
         {
-            return Regex.Replace(s, "\\\\([\"\\\\nrt])", m => m.Groups[1].Value == "n" ? "\n" : m.Groups[1].Value == "r" ? "" : m.Groups[1].Value == "t" ? "\t" : m.Groups[1].Value);
+            return Regex.Replace(s, "\\\\([\"\\\\nrt])", m =>
+            {
+                string c = m.Groups[1].Value;
+                return c == "n" ? "\n" : c == "r" ? "" : c == "t" ? "\t" : c;
+            });
         }
 
         public static void DownloadFile(string url, string dest, Action<int> progress, Action<Exception> done)
