@@ -127,13 +127,12 @@ namespace SmallAlarmClock
             tableSize.Controls.Add(new Label { Text = "字体大小：", AutoSize = true, TextAlign = ContentAlignment.MiddleRight, Font = new Font("Microsoft YaHei", 9) }, 0, 0);
             var flowFont = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, WrapContents = false };
             // The slider range is 20 to 120. TrackBar throws if Value is set outside
-            // Minimum..Maximum, so main.fontSize must already lie in that range. The int cast
-            // drops any fraction.
+            // Minimum..Maximum, so main.fontSize must already lie in that range.
             trackFont = new TrackBar
             {
                 Minimum = 20,
                 Maximum = 120,
-                Value = (int)main.fontSize,
+                Value = main.fontSize,
                 TickFrequency = 5,
                 Size = new Size(150, 30)
             };
@@ -141,7 +140,7 @@ namespace SmallAlarmClock
             // in sync is attached only at the end of the constructor.
             lblFont = new Label
             {
-                Text = ((int)main.fontSize).ToString(),
+                Text = main.fontSize.ToString(),
                 AutoSize = false,
                 Width = 45,
                 TextAlign = ContentAlignment.MiddleCenter
