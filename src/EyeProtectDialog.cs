@@ -118,7 +118,7 @@ namespace SmallAlarmClock
                 Padding = new Padding(5)
             };
 
-            var flowRingtone1 = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, WrapContents = false, AutoSize = true };
+            var flowRingtonePath = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, WrapContents = false, AutoSize = true };
             var lblRingtone = new Label { Text = "提示铃声：", AutoSize = true, TextAlign = ContentAlignment.MiddleLeft, Font = new Font("Microsoft YaHei", 9), Width = 140 };
             txtRingtone = new TextBox
             {
@@ -131,14 +131,14 @@ namespace SmallAlarmClock
                 Size = new Size(70, 32)
             };
             btnBrowse.Click += (s, e) => BrowseRingtone();
-            flowRingtone1.Controls.Add(lblRingtone);
-            flowRingtone1.Controls.Add(txtRingtone);
-            flowRingtone1.Controls.Add(btnBrowse);
-            flowRingtone.Controls.Add(flowRingtone1);
+            flowRingtonePath.Controls.Add(lblRingtone);
+            flowRingtonePath.Controls.Add(txtRingtone);
+            flowRingtonePath.Controls.Add(btnBrowse);
+            flowRingtone.Controls.Add(flowRingtonePath);
 
             // The 140-pixel left padding lines the play-count row up under the text box, past the
             // 140-wide label in the row above.
-            var flowRingtone2 = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, WrapContents = false, AutoSize = true, Padding = new Padding(140, 0, 0, 0) };
+            var flowPlayTimes = new FlowLayoutPanel { FlowDirection = FlowDirection.LeftToRight, WrapContents = false, AutoSize = true, Padding = new Padding(140, 0, 0, 0) };
             var lblTimes = new Label { Text = "播放次数：", AutoSize = true, TextAlign = ContentAlignment.MiddleLeft, Font = new Font("Microsoft YaHei", 9) };
             // A count of 0 means no sound, as the hint label says. main.eyeProtectPlayTimes must
             // lie between 0 and 10 or setting Value throws.
@@ -149,10 +149,10 @@ namespace SmallAlarmClock
                 Value = main.eyeProtectPlayTimes,
                 Width = 60
             };
-            flowRingtone2.Controls.Add(lblTimes);
-            flowRingtone2.Controls.Add(numPlayTimes);
-            flowRingtone2.Controls.Add(new Label { Text = "（0 表示不播放）", AutoSize = true, ForeColor = Color.Gray, Font = new Font("Microsoft YaHei", 8) });
-            flowRingtone.Controls.Add(flowRingtone2);
+            flowPlayTimes.Controls.Add(lblTimes);
+            flowPlayTimes.Controls.Add(numPlayTimes);
+            flowPlayTimes.Controls.Add(new Label { Text = "（0 表示不播放）", AutoSize = true, ForeColor = Color.Gray, Font = new Font("Microsoft YaHei", 8) });
+            flowRingtone.Controls.Add(flowPlayTimes);
 
             grpRingtone.Controls.Add(flowRingtone);
             mainLayout.Controls.Add(grpRingtone, 0, 1);
